@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 using Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.DeviceInformation.Smbios;
 using System.Runtime.InteropServices;
+using Evritra.Modern.Plugins.IdeaNotebookPlugin;
+using static EnergyManagement.EmDriver;
 
 namespace IdeaNotebookAddin
 {

@@ -189,11 +189,11 @@ namespace IdeaNotebookAddin
             if (lstFeature != null)
             {
                 this.m_lstFilter = new List<Filter>();
+                this.m_currentFeatureName = featureName;
                 foreach (Feature fea in lstFeature.Features)
                 {
                     if (fea.Name == featureName)
                     {
-                        this.m_currentFeatureName = featureName;
                         foreach (Filter filter in fea.Filters)
                         {
                             this.m_lstFilter.Add(filter);

@@ -16,28 +16,6 @@ using Evritra.Modern.ImController.ImClient;
 using Evritra.Modern.CoreTypes;
 using Evritra.VantageService.Utilities.DeviceInformation.Smbios;
 
-namespace Evritra.Modern.Plugins.IdeaNotebookPlugin
-{
-    public  interface IBatteryInformation
-    {
-        Evritra.Modern.Contracts.BatteryInformation.CapabilityResponse GetCapability();
-        BatteryInformationResponse GetBatteryInformation();
-    }
-
-    public interface IBatteryManagement
-    {
-        Evritra.Modern.Contracts.BatteryManagement.CapabilityResponse GetCapability();
-        BatteryMgmtResponse GetBatteryStatus();
-
-        BatteryMgmtResponse GetBatteryChargeMode();
-        BatteryMgmtResponse SetBatteryChargeMode(BatteryMgmtRequest request);
-
-        BatteryMgmtResponse GetBatteryTemporaryMode();
-
-        void RestoreChargeMode();
-    }
-}
-
 namespace Evritra.Modern.Plugins
 {
     [XmlType(TypeName = "Filter")]
