@@ -122,6 +122,7 @@ namespace Evritra.Modern.Plugins
             if (featureList != null )
             {
                 m_filterList = new List<Filter>();
+                m_parsedFeatureName = featureName;
                 Feature fe = null;
 
                 // find featureName, if found then move out
@@ -139,7 +140,6 @@ namespace Evritra.Modern.Plugins
                     return;
                 }
 
-                m_parsedFeatureName = featureName;
                 // retrieve Filter and save to m_filterList
                 foreach (Filter item in fe.Filters)
                 {
