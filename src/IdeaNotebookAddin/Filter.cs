@@ -71,17 +71,17 @@ namespace IdeaNotebookAddin
             set { this.m_SKU = value; }
         }
 
-        private bool m_ignore;
+        private bool m_value;
         [XmlText]
         public bool Value
         {
-            get { return this.m_ignore; }
-            set { this.m_ignore = value; }
+            get { return this.m_value; }
+            set { this.m_value = value; }
         }
 
         public Filter()
         {
-            m_ignore = false;
+            m_value = false;
         }
     }
 
