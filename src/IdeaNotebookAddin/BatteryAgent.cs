@@ -186,31 +186,31 @@ namespace IdeaNotebookAddin
 
         public Nullable<BatteryTemporaryModeType> FillResponseWithCurrentTemporaryMode(Int32 nMode)
         {
-            BatteryTemporaryModeType adapterMode = (BatteryTemporaryModeType)0;
+            BatteryTemporaryModeType temporaryMode = (BatteryTemporaryModeType)0;
             switch (nMode)
             {
                 case 0:
                     break;
                 case 1:
-                    adapterMode = BatteryTemporaryModeType.BatteryMaxRun;
+                    temporaryMode = BatteryTemporaryModeType.BatteryMaxRun;
                     break;
                 case 2:
-                    adapterMode = BatteryTemporaryModeType.LimitCharging;
+                    temporaryMode = BatteryTemporaryModeType.LimitCharging;
                     break;
                 case 3:
-                    adapterMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.LimitCharging;
+                    temporaryMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.LimitCharging;
                     break;
                 case 4:
-                    adapterMode = BatteryTemporaryModeType.QuickFullCharge;
+                    temporaryMode = BatteryTemporaryModeType.QuickFullCharge;
                     break;
                 case 5:
-                    adapterMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.QuickFullCharge;
+                    temporaryMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.QuickFullCharge;
                     break;
                 case 6:
-                    adapterMode = BatteryTemporaryModeType.LimitCharging | BatteryTemporaryModeType.QuickFullCharge;
+                    temporaryMode = BatteryTemporaryModeType.LimitCharging | BatteryTemporaryModeType.QuickFullCharge;
                     break;
                 case 7:
-                    adapterMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.LimitCharging | BatteryTemporaryModeType.QuickFullCharge;
+                    temporaryMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.LimitCharging | BatteryTemporaryModeType.QuickFullCharge;
                     break;
                 default:
                     string verbosTxt = ", return null instead";
@@ -218,7 +218,7 @@ namespace IdeaNotebookAddin
                     return null;
             }
 
-            return adapterMode;
+            return temporaryMode;
         }
 
         public Nullable<BatteryNightChargeModeType> FillResponseWithCurrentNightChargeMode(Int32 nMode)
