@@ -176,8 +176,7 @@ namespace IdeaNotebookAddin
                     batteryMode = BatteryChargeModeType.Storage;
                     break;
                 default:
-                    string verbosTxt = ", return null instead";
-                    Logger.Info("GetBatteryStatus retrieved unknown charge mode " + nMode + verbosTxt);
+                    Logger.Info("GetBatteryStatus retrieved unknown charge mode " + nMode + ", return null instead");
                     return null;
             }
 
@@ -213,8 +212,7 @@ namespace IdeaNotebookAddin
                     temporaryMode = BatteryTemporaryModeType.BatteryMaxRun | BatteryTemporaryModeType.LimitCharging | BatteryTemporaryModeType.QuickFullCharge;
                     break;
                 default:
-                    string verbosTxt = ", return null instead";
-                    Logger.Info("GetBatteryTemporaryMode retrieved unknown temporary mode " + nMode + verbosTxt);
+                    Logger.Info("GetBatteryTemporaryMode retrieved unknown temporary mode " + nMode + ", return null instead");
                     return null;
             }
 
@@ -223,7 +221,7 @@ namespace IdeaNotebookAddin
 
         public Nullable<BatteryNightChargeModeType> FillResponseWithCurrentNightChargeMode(Int32 nMode)
         {
-            BatteryNightChargeModeType nightChargeMode = (BatteryNightChargeModeType)0;
+            BatteryNightChargeModeType nightChargeMode = BatteryNightChargeModeType.NotSupported;
             switch (nMode)
             {
                 case 0:
@@ -238,8 +236,7 @@ namespace IdeaNotebookAddin
                     nightChargeMode = BatteryNightChargeModeType.Enable | BatteryNightChargeModeType.Disable;
                     break;
                 default:
-                    string verbosTxt = ", return null instead";
-                    Logger.Info("GetBatteryNightChargeMode retrieved unknown night charge mode " + nMode + verbosTxt);
+                    Logger.Info("GetBatteryNightChargeMode retrieved unknown night charge mode " + nMode + ", return null instead");
                     return null;
             }
 
