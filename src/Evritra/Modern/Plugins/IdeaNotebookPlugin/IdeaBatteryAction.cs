@@ -197,8 +197,7 @@ namespace Evritra.Modern.Plugins.IdeaNotebookPlugin
         {
             BatteryMgmtResponse response = new BatteryMgmtResponse();
 
-            BatteryTemporaryModeType? currentMode = FillResponseWithCurrentTemporaryMode(IEF_USB_GetTmpBatteryMode());
-            response.BatteryTemporaryMode = currentMode;
+            response.BatteryTemporaryMode = FillResponseWithCurrentTemporaryMode(IEF_USB_GetTmpBatteryMode());
 
             return response;
         }
